@@ -34,12 +34,12 @@ namespace OfficeLicenseRemover
 
         private static void ClearRegistry()
         {
-            var loc = Registry.CurrentUser.OpenSubKey(
+            var licensing = Registry.CurrentUser.OpenSubKey(
                 @"Software\Microsoft\Office\16.0\Common\Licensing",
                 true);
             // The null check covers a missing Licensing key, and false stops an exception when
             // LicensingNext is absent.
-            loc?.DeleteSubKeyTree("LicensingNext", false);
+            licensing?.DeleteSubKeyTree("LicensingNext", false);
         }
     }
 
@@ -55,9 +55,9 @@ namespace OfficeLicenseRemover
         public static void UninstallAllProductKey()
         {
             // PartialProductKey <> NULL limits the loop to products that have a key installed.
-            foreach (var mObject in Query("*", "ApplicationId='0ff1ce15-a989-479d-af46-f275c6370663' AND PartialProductKey <> NULL").Cast<ManagementObject>())
+            foreach (var product in Query("*", "ApplicationId='0ff1ce15-a989-479d-af46-f275c6370663' AND PartialProductKey <> NULL").Cast<ManagementObject>())
             {
-                mObject.InvokeMethod("UninstallProductKey", Array.Empty<object>());
+                product.InvokeMethod("UninstallProductKey", Array.Empty<object>());
             }
         }
     }
